@@ -285,6 +285,7 @@ namespace RM.Lib.Interop
             if (Form.ActiveForm == null || (string.Compare(Convert.ToString(form.Tag), "MDIParent") == 0))
             {
                 form.TopMost = false;
+                form.StartPosition = FormStartPosition.Manual;
                 form.SetBounds(_mdiLeft, _mdiTop, _mdiWidth, _mdiHeight);
                 SetParent(form.Handle, _mdiHandle);
                 form.FormClosed += new FormClosedEventHandler(FormClosed);
